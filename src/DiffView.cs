@@ -55,6 +55,8 @@ namespace DiffControl
 			InitializeComponent();
 			lvLeft.ScrollVertical += new ScrollEventHandler(LeftScrollVertical);
 			lvRight.ScrollVertical += new ScrollEventHandler(RightScrollVertical);
+			lvLeft.ScrollHorizontal += new ScrollEventHandler(LeftScrollHorizontal);
+			lvRight.ScrollHorizontal += new ScrollEventHandler(RightScrollHorizontal);
 		
 			lvLeft.ScrollMouseWheel += new MouseEventHandler(LeftScrollMouseWheel);
 			lvRight.ScrollMouseWheel += new MouseEventHandler(RightScrollMouseWheel);
@@ -106,6 +108,8 @@ namespace DiffControl
 				for(int i = 0; i > numOfLines; i--)
 					lvRight.performScrollVertical(ScrollEventType.SmallIncrement);
 			}
+			if (ScrollMouseWheel!=null)
+				ScrollMouseWheel(sender, new DiffScrollEventArgs(e.Delta >= 0 ? ScrollEventType.SmallDecrement : ScrollEventType.SmallIncrement, e.Delta, DiffSide.Left));
 		}
 		
 		private void RightScrollMouseWheel (object sender, System.Windows.Forms.MouseEventArgs e)
@@ -121,6 +125,8 @@ namespace DiffControl
 				for(int i = 0; i > numOfLines; i--)
 					lvLeft.performScrollVertical(ScrollEventType.SmallIncrement);
 			}
+			if (ScrollMouseWheel!=null)
+				ScrollMouseWheel(sender, new DiffScrollEventArgs(e.Delta >= 0 ? ScrollEventType.SmallDecrement : ScrollEventType.SmallIncrement, e.Delta, DiffSide.Right));
 		}
 		/// <summary> 
 		/// Clean up any resources being used.
