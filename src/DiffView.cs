@@ -41,6 +41,10 @@ namespace DiffControl
 		private string fullLeft;
 		private string fullRight;
 		private MenuItem menuItem2;
+		/// <summary>
+		/// One bold font for the changed rows of both panes, made anew by each Init.
+		/// </summary>
+		private Font boldFont;
 
 		/// <summary> 
 		/// Required designer variable.
@@ -139,6 +143,8 @@ namespace DiffControl
 				{
 					components.Dispose();
 				}
+				if (boldFont != null)
+					boldFont.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -288,6 +294,10 @@ namespace DiffControl
 
 			lvLeft.Items.Clear();
 			lvRight.Items.Clear();
+			// The cleared rows held the last bold font, so it is released before the next is made.
+			if(boldFont != null)
+				boldFont.Dispose();
+			boldFont = new Font(lvLeft.Font, FontStyle.Bold);
 
 			Diff diff = new Diff(linesLeft, linesRight, (IComparer)null, (IHashCodeProvider)null);
 			MemoryStream stream = new MemoryStream();
@@ -347,10 +357,10 @@ namespace DiffControl
 			{
 				case DiffType.Left:
 				case DiffType.Right:
-					f = new Font(lv.Font, FontStyle.Bold);
+					f = boldFont;
 					break;
 				default:
-					f = new Font(lv.Font, FontStyle.Regular);
+					f = lv.Font;
 					break;
 			}
 
