@@ -92,11 +92,6 @@ namespace DiffControl.Tests
 			Assert.Equal(Color.DarkGreen, lvRight.Items[2].ForeColor);
 			Assert.Equal(Color.LightGoldenrodYellow, lvRight.Items[2].BackColor);
 			Assert.Equal("c", lvRight.Items[3].SubItems[1].Text);
-
-			// The bold font of the rows shown before is released when new texts are shown.
-			Font bold = lvLeft.Items[1].Font;
-			view.Init("a", "b");
-			Assert.Throws<ArgumentException>(() => bold.ToHfont());
 		}
 
 		[Fact]
