@@ -100,7 +100,7 @@ namespace DiffControl
 		{
 			// Each 40 units of wheel delta scrolls one line in the other pane. Example: a delta of
 			// 120 gives 3 lines. Integer division means a delta under 40 scrolls nothing.
-			int numOfLines = System.Convert.ToInt32(e.Delta / 40);
+			int numOfLines = e.Delta / 40;
 			if(e.Delta >= 0)
 			{
 				for(int i = 0; i < numOfLines; i++)
@@ -118,7 +118,7 @@ namespace DiffControl
 		
 		private void RightScrollMouseWheel (object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			int numOfLines = System.Convert.ToInt32(e.Delta / 40);
+			int numOfLines = e.Delta / 40;
 			if(e.Delta >= 0)
 			{
 				for(int i = 0; i < numOfLines; i++)
@@ -263,12 +263,12 @@ namespace DiffControl
 
 		public void Init(string leftFileName, string rightFileName, bool readFromFiles)
 		{
-			IList fileLinesLeft = LoadFileLines(leftFileName);
-			IList fileLinesRight = LoadFileLines(rightFileName);
+			string[] fileLinesLeft = LoadFileLines(leftFileName);
+			string[] fileLinesRight = LoadFileLines(rightFileName);
 
 			// Lines are joined with CRLF so Copy All yields one text.
-			fullLeft = string.Join("\r\n", (string[])fileLinesLeft);
-			fullRight = string.Join("\r\n", (string[])fileLinesRight);
+			fullLeft = string.Join("\r\n", fileLinesLeft);
+			fullRight = string.Join("\r\n", fileLinesRight);
 			
 			Init(fileLinesLeft, fileLinesRight);
 		}
