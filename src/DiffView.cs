@@ -300,7 +300,6 @@ namespace DiffControl
 			boldFont = new Font(lvLeft.Font, FontStyle.Bold);
 
 			Diff diff = new Diff(linesLeft, linesRight, (IComparer)null, (IHashCodeProvider)null);
-			MemoryStream stream = new MemoryStream();
 			StringWriter s = new StringWriter();
 			diff.WriteUnifiedDiff(s);
 			
