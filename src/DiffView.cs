@@ -37,10 +37,10 @@ namespace DiffControl
 		private ColumnHeader chNumberLeft;
 		private ColumnHeader chNumberRight;
 		private ContextMenu contextMenu1;
-		private MenuItem menuItem1;
+		private MenuItem menuItemCopy;
 		private string fullLeft;
 		private string fullRight;
-		private MenuItem menuItem2;
+		private MenuItem menuItemCopyAll;
 		/// <summary>
 		/// One bold font for the changed rows of both panes, made anew by each Init.
 		/// </summary>
@@ -161,8 +161,8 @@ namespace DiffControl
       this.chNumberRight = new System.Windows.Forms.ColumnHeader();
       this.chRight = new System.Windows.Forms.ColumnHeader();
       this.contextMenu1 = new System.Windows.Forms.ContextMenu();
-      this.menuItem1 = new System.Windows.Forms.MenuItem();
-      this.menuItem2 = new System.Windows.Forms.MenuItem();
+      this.menuItemCopy = new System.Windows.Forms.MenuItem();
+      this.menuItemCopyAll = new System.Windows.Forms.MenuItem();
       this.SuspendLayout();
 			// 
 			// lvLeft
@@ -234,20 +234,20 @@ namespace DiffControl
 			// contextMenu1
 			// 
       this.contextMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																				  this.menuItem1,
-																				  this.menuItem2});
+																				  this.menuItemCopy,
+																				  this.menuItemCopyAll});
 			// 
-			// menuItem1
+			// menuItemCopy
 			// 
-      this.menuItem1.Index = 0;
-      this.menuItem1.Text = "Copy";
-      this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
+      this.menuItemCopy.Index = 0;
+      this.menuItemCopy.Text = "Copy";
+      this.menuItemCopy.Click += new System.EventHandler(this.menuItemCopy_Click);
 			// 
-			// menuItem2
+			// menuItemCopyAll
 			// 
-      this.menuItem2.Index = 1;
-      this.menuItem2.Text = "Copy All";
-      this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
+      this.menuItemCopyAll.Index = 1;
+      this.menuItemCopyAll.Text = "Copy All";
+      this.menuItemCopyAll.Click += new System.EventHandler(this.menuItemCopyAll_Click);
 			// 
 			// DiffView
 			// 
@@ -400,7 +400,7 @@ namespace DiffControl
 			}
 		}
 		
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void menuItemCopyAll_Click(object sender, System.EventArgs e)
 		{
 			// SourceControl is the pane the menu was opened on in MouseDown.
 			if(contextMenu1.SourceControl == lvLeft)
@@ -409,7 +409,7 @@ namespace DiffControl
 				Clipboard.SetDataObject(fullRight);
 		}
 
-		private void menuItem1_Click(object sender, System.EventArgs e)
+		private void menuItemCopy_Click(object sender, System.EventArgs e)
 		{
 			ListView lv = (ListView) contextMenu1.SourceControl;
 			copySelected(lv);
